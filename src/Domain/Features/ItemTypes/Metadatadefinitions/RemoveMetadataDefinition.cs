@@ -1,0 +1,67 @@
+using GovernMetadata.BLL.V1.Domain.Exceptions;
+using GovernMetadata.BLL.V1.Infrastructure.FeatureHandling;
+using GovernMetadata.Model;
+using Newtonsoft.Json;
+using System;
+using System.Data.Entity;
+using System.Linq;
+using System.Threading.Tasks;
+using Meldevia365.BLL.Managers;
+
+namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes.Metadatadefinitions
+{
+    public class RemoveMetadataDefinition : IFeature<RemoveMetadataDefinition.Command, RemoveMetadataDefinition.Result>
+    {
+        private GovernMetadataContainer _container;
+        private IPrincipalManager _principalManager;
+
+        public RemoveMetadataDefinition(GovernMetadataContainer container, IPrincipalManager principalManager)
+        {
+            _container = container;
+            _principalManager = principalManager;
+        }
+
+        public async Task<Result> ExecuteAsync(Command command)
+        {
+            var itemType = await _container.GM_ItemType
+                .Include(x => x.MetadataDefinitionBindings)
+                .Include(x => x.MetadataDefinitionBindings.Select(b => b.MetadataDefinition))
+                .FirstOrDefaultAsync(x => x.Id == command.ItemTypeId);
+
+            if (itemType == null)
+            {
+                throw new ItemTypeNotFoundException(command.ItemTypeId);
+            }
+            var metadata = itemType.MetadataDefinitionBindings.FirstOrDefault(x => x.MetadataDefinition.Id == command.MetadataId);
+            if (metadata == null)
+            {
+                throw new MetadataDefinitionNotFoundException(command.MetadataId);
+            }
+
+            _container.GM_AdminChangeLog.Add(new GM_AdminChangeLog
+            {
+                Created = DateTimeOffset.UtcNow,
+                CreatedBy = _principalManager.GetCurrentPrincipal().PrincipalID,
+                Comment = $"Removed Metadata '{metadata.MetadataDefinition.MetadataName}' with id '{metadata.MetadataDefinition.Id}' from itemtype '{itemType.Name}' with id '{itemType.Id}'"
+            });
+
+            _container.GM_ItemTypeMetadataDefinitionBinding.Remove(metadata);
+
+            await _container.SaveChangesAsync();
+
+            return new Result
+            {
+            };
+        }
+
+        public class Command : IFeatureCommand
+        {
+            [JsonIgnoreAttribute]
+            public int ItemTypeId { get; set; }
+            public int MetadataId { get; set; }
+        }
+
+        public class Result : IFeatureResult
+        { }
+    }
+}

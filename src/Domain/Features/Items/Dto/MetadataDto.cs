@@ -1,0 +1,9 @@
+namespace GovernMetadata.BLL.V1.Domain.Features.Items.Dto
+{
+    public class MetadataDto
+    {
+        public string InternalName { get; set; }
+
+        public dynamic Value { get; set; }
+    }
+}

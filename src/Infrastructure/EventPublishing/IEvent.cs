@@ -1,0 +1,10 @@
+using Meldevia365.BLL.EventPublishing;
+
+namespace GovernMetadata.BLL.V1.Infrastructure.EventPublishing
+{
+    public interface IEvent
+    {
+        int ItemId { get; }
+        string SchemaExample { get; }
+    }
+}

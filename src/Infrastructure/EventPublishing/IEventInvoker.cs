@@ -1,0 +1,9 @@
+using Meldevia365.BLL.EventPublishing;
+
+namespace GovernMetadata.BLL.V1.Infrastructure.EventPublishing
+{
+    public interface IEventInvoker
+    {
+        void Invoke(IEvent e);
+    }
+}
