@@ -1,5 +1,5 @@
-using Wizdom365.BLL.Attributes;
-using Wizdom365.BLL.Objects;
+using Meldevia365.BLL.Attributes;
+using Meldevia365.BLL.Objects;
 using GovernMetadata.BLL.V1.Domain.Features.ItemTypes;
 using GovernMetadata.BLL.V1.Domain.Features.ItemTypes.EventRegistrations;
 using GovernMetadata.BLL.V1.Domain.Features.ItemTypes.EventRegistrations.Dto;
@@ -12,15 +12,15 @@ using GovernMetadata.BLL.V1.Domain.PipelineBehaviors;
 using GovernMetadata.BLL.V1.Infrastructure.FeatureHandling;
 using System.Threading.Tasks;
 using System.Web.Http;
-using Wizdom365.BLL.IoC;
-using Wizdom365.BLL.Managers;
+using Meldevia365.BLL.IoC;
+using Meldevia365.BLL.Managers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 
 namespace GovernMetadata.BLL.V1.Controllers
 {
-    [RoutePrefix("api/wizdom/governmetadata/v1/itemtypes")]
+    [RoutePrefix("api/meldevia/governmetadata/v1/itemtypes")]
     [APIVersion("GovernMetadata", "1.0.0.0", true, false, "ShowGovernMetadataModule")]
     public class ItemTypesController : ApiController
     {
@@ -52,7 +52,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpPost]
         [Route()]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<CreateItemType.Result> Create(CreateItemType.Command command)
 
         {
@@ -62,7 +62,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpPut]
         [Route("{itemTypeId}")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<UpdateItemType.Result> Update(int itemTypeId, UpdateItemType.Command command)
         {
             command.Id = itemTypeId;
@@ -72,7 +72,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpDelete]
         [Route("{itemTypeId}")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<DeleteItemType.Result> Delete(int itemTypeId)
         {
             var feature = Ioc.Resolve<DeleteItemType>();
@@ -93,7 +93,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpGet]
         [Route("{itemTypeId}/eventregistrations/{registrationId}")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<EventRegistrationDto> UpdateEventRegistration(int itemTypeId, int registrationId)
         {
             var registrations = await GetAllEventRegistrations(itemTypeId);
@@ -103,7 +103,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpPost]
         [Route("{itemTypeId}/eventregistrations")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<CreateEventRegistration.Result> CreateEventRegistration(int itemTypeId, CreateEventRegistration.Command command)
         {
             command.ItemTypeId = itemTypeId;
@@ -113,7 +113,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpPut]
         [Route("{itemTypeId}/eventregistrations/{registrationId}")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<UpdateEventRegistration.Result> UpdateEventRegistration(int registrationId, UpdateEventRegistration.Command command)
         {
             command.Id = registrationId;
@@ -123,7 +123,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpDelete]
         [Route("{itemTypeId}/eventregistrations/{registrationId}")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<DeleteEventRegistration.Result> DeleteEventRegistration(int registrationId)
         {
             var feature = Ioc.Resolve<DeleteEventRegistration>();
@@ -136,7 +136,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpGet]
         [Route("{itemTypeId}/eventregistrations/{registrationId}/history")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<GetEventHistory.Result> GetEventHistory(int itemTypeId, int registrationId, int skip = 0, int take = 10)
         {
             var feature = Ioc.Resolve<GetEventHistory>();
@@ -151,7 +151,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpPost]
         [Route("{itemTypeId}/eventregistrations/{registrationId}/history/{historyId}/actions/Repeat")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<ActionRepeatEventHistory.Result> RepeatHistory(int itemTypeId, int registrationId, int historyId)
         {
             var feature = Ioc.Resolve<ActionRepeatEventHistory>();
@@ -174,7 +174,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpPost]
         [Route("{itemTypeId}/metadatadefinitions")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<AddMetadataDefinition.Result> AddMetadataDefinition(int itemTypeId, AddMetadataDefinition.Command command)
         {
             command.ItemTypeId = itemTypeId;
@@ -184,7 +184,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpPut]
         [Route("{itemTypeId}/metadatadefinitions/{metadataId}")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<UpdateMetadataBinding.Result> UpdateMetadataBinding(int itemTypeId, int metadataId, UpdateMetadataBinding.Command command)
         {
             command.ItemTypeId = itemTypeId;
@@ -195,7 +195,7 @@ namespace GovernMetadata.BLL.V1.Controllers
 
         [HttpDelete]
         [Route("{itemTypeId}/metadatadefinitions/{metadataId}")]
-        [WizdomRoleMembersOnly(WizdomRole.ReadOnlyLibraryAdministrators)]
+        [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
         public async Task<RemoveMetadataDefinition.Result> RemoveMetadataDefinition(int itemTypeId, int metadataId)
         {
             var command = new RemoveMetadataDefinition.Command

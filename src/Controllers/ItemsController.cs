@@ -1,4 +1,4 @@
-using Wizdom365.BLL.Attributes;
+using Meldevia365.BLL.Attributes;
 using GovernMetadata.BLL.V1.Domain.Features.Items;
 using GovernMetadata.BLL.V1.Domain.Features.Items.Dto;
 using GovernMetadata.BLL.V1.Domain.Features.Items.Resources;
@@ -10,12 +10,12 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
-using Wizdom365.BLL.IoC;
-using Wizdom365.BLL.Managers;
+using Meldevia365.BLL.IoC;
+using Meldevia365.BLL.Managers;
 
 namespace GovernMetadata.BLL.V1.Controllers
 {
-    [RoutePrefix("api/wizdom/governmetadata/v1/items")]
+    [RoutePrefix("api/meldevia/governmetadata/v1/items")]
     [APIVersion("GovernMetadata", "1.0.0.0", true, false, "ShowGovernMetadataModule")]
     public class ItemsController : ApiController
     {
@@ -80,7 +80,7 @@ namespace GovernMetadata.BLL.V1.Controllers
         /// <param name="freetext">free text; a trailing wildcard is added when the text holds none, and surrounding quotes are removed</param>
         [HttpGet]
         [Route]
-        [Wizdom365.BLL.WebApiFilters.EnableSelectExpand(ResponseType = typeof(GetAll.Result))]
+        [Meldevia365.BLL.WebApiFilters.EnableSelectExpand(ResponseType = typeof(GetAll.Result))]
         public async Task<GetAll.Result> GetAll([FromUri(Name = "skip")] int skip = 0,
             [FromUri(Name = "take")] int take = 30,
             [FromUri(Name = "orderby")] string orderby = "",

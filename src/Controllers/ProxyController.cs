@@ -1,9 +1,6 @@
 using GovernMetadata.BLL.V1.Domain.Features.Proxy;
-using GovernMetadata.BLL.V1.Domain.Features.Proxy.SafelistedRequests.CreateSafelistedRequest;
-using GovernMetadata.BLL.V1.Domain.Features.Proxy.SafelistedRequests.DeleteSafelistedRequest;
+using GovernMetadata.BLL.V1.Domain.Features.Proxy.SafelistedRequests;
 using GovernMetadata.BLL.V1.Domain.Features.Proxy.SafelistedRequests.Dto;
-using GovernMetadata.BLL.V1.Domain.Features.Proxy.SafelistedRequests.GetAllSafelistedRequests;
-using GovernMetadata.BLL.V1.Domain.Features.Proxy.SafelistedRequests.UpdateSafelistedRequest;
 using GovernMetadata.BLL.V1.Domain.PipelineBehaviors;
 using GovernMetadata.BLL.V1.Infrastructure.FeatureHandling;
 using Newtonsoft.Json.Linq;

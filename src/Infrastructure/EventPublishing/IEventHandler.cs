@@ -1,4 +1,3 @@
-using Meldevia365.BLL.EventPublishing;
 using System.Threading.Tasks;
 
 namespace GovernMetadata.BLL.V1.Infrastructure.EventPublishing

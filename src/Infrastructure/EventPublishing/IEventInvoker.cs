@@ -1,5 +1,3 @@
-using Meldevia365.BLL.EventPublishing;
-
 namespace GovernMetadata.BLL.V1.Infrastructure.EventPublishing
 {
     public interface IEventInvoker

@@ -1,0 +1,6 @@
+namespace GovernMetadata.BLL.V1.Infrastructure.FeatureHandling
+{
+    public interface IFeatureCommand
+    {
+    }
+}
