@@ -236,7 +236,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
                     metadataName = check;
                 }
 
-                var definition = _metadataDefinitions.FirstOrDefault(x => x.MetadataName == metadataName);
+                var definition = _metadataDefinitions.FirstOrDefault(x => x.MetadataName.ToLower() == metadataName);
                 if (definition is null)
                 {
                     throw new Exception($"Invalid order by '{orderByField}'");

@@ -14,7 +14,7 @@ namespace GovernMetadata.Model.Metadata.Schemas
         /// <summary>Unchecked unless the schema sets a default.</summary>
         public override object GetDefaultValue()
         {
-            return IsNull(Defaultvalue) ? false : Defaultvalue;
+            return IsNull(Defaultvalue) ? (object)false : Defaultvalue;
         }
 
         public override object GetValueObject(MetadataValue value)

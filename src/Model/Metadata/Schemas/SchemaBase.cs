@@ -27,7 +27,7 @@ namespace GovernMetadata.Model.Metadata.Schemas
         /// </summary>
         public bool IsValidSchema()
         {
-            if (!SchemaParser.GetSchemaTypes().Contains(Type) || string.IsNullOrWhiteSpace(Label))
+            if (Type == null || !SchemaParser.GetSchemaTypes().Contains(Type) || string.IsNullOrWhiteSpace(Label))
                 return false;
 
             try

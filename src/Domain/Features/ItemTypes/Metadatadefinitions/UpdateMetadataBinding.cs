@@ -45,9 +45,10 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes.Metadatadefinitions
                 Comment = $"Updated Metadata '{metadata.MetadataDefinition.MetadataName}' with id '{metadata.MetadataDefinition.Id}' from itemtype '{itemType.Name}' with id '{itemType.Id}'"
             });
 
+            var bindings = itemType.MetadataDefinitionBindings.OrderBy(x => x.SortOrder).ThenBy(x => x.Id).ToList();
             for (int i = 0; i < itemType.MetadataDefinitionBindings.Count; i++)
             {
-                var mb = itemType.MetadataDefinitionBindings.ElementAt(i);
+                var mb = bindings[i];
                 if (mb.SortOrder != i)
                 {
                     mb.SortOrder = i;
@@ -60,7 +61,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes.Metadatadefinitions
                 {
                     for (int i = command.SortOrder; i > metadata.SortOrder; i--)
                     {
-                        var mt = itemType.MetadataDefinitionBindings.ElementAt(i);
+                        var mt = bindings[i];
                         mt.SortOrder = i - 1;
                     }
                 }
@@ -68,7 +69,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes.Metadatadefinitions
                 {
                     for (int i = command.SortOrder; i < metadata.SortOrder; i++)
                     {
-                        var mt = itemType.MetadataDefinitionBindings.ElementAt(i);
+                        var mt = bindings[i];
                         mt.SortOrder = i + 1;
                     }
                 }
