@@ -99,25 +99,24 @@ namespace GovernMetadata.Tests
         }
 
         [Fact]
-        public void An_item_event_runs_the_types_enabled_registrations_for_it_and_records_each()
+        public void Each_item_event_runs_the_types_enabled_registrations_for_it_and_records_each_run()
         {
             var id = Api.CreateItemType();
-            var doNothing = Api.CreateRegistration(id, "ItemCreatedEvent", new { action = "DoNothing" });
-            var post = Api.CreateRegistration(id, "ItemCreatedEvent", new { action = "HttpPost", url = ClosedHttpsPort });
+            var events = new[] { "ItemCreatedEvent", "ItemUpdatedEvent", "ItemDeletedEvent" };
+            var doNothing = events.Select(x => Api.CreateRegistration(id, x, new { action = "DoNothing" })).ToArray();
+            var post = events.Select(x => Api.CreateRegistration(id, x, new { action = "HttpPost", url = ClosedHttpsPort })).ToArray();
             var disabled = Api.CreateRegistration(id, "ItemCreatedEvent", new { action = "DoNothing" }, enabled: false);
-            var onUpdate = Api.CreateRegistration(id, "ItemUpdatedEvent", new { action = "DoNothing" });
 
             var itemId = (int)Api.Post("items", new { itemTypeId = id })["Id"];
 
-            Assert.Equal("Success", (string)Api.History(id, doNothing).Single()["Comment"]);
-            Assert.StartsWith("Exception: ", (string)Api.History(id, post).Single()["Comment"]);
-            Assert.Empty(Api.History(id, disabled));
-            Assert.Empty(Api.History(id, onUpdate));
-
+            Assert.Single(Api.History(id, doNothing[0]));
+            Assert.Empty(Api.History(id, doNothing[1]));
             Api.Put($"items/{itemId}", new { });
+            Api.Delete($"items/{itemId}");
 
-            Assert.Equal("Success", (string)Api.History(id, onUpdate).Single()["Comment"]);
-            Assert.Single(Api.History(id, doNothing));
+            Assert.All(doNothing, x => Assert.Equal("Success", (string)Api.History(id, x).Single()["Comment"]));
+            Assert.All(post, x => Assert.StartsWith("Exception: ", (string)Api.History(id, x).Single()["Comment"]));
+            Assert.Empty(Api.History(id, disabled));
         }
     }
 }
