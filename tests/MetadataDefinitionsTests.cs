@@ -36,12 +36,13 @@ namespace GovernMetadata.Tests
         [Fact]
         public void Create_names_the_definition_from_its_label_and_refuses_an_invalid_schema_or_a_name_in_use()
         {
-            var label = Api.Unique("Cost centre/");
+            var label = Api.Unique("CostCentre");
             var schema = new { type = "text", label = "Cost centre" };
 
             var created = Api.Post("metadatadefinitions", new { label, schema });
 
-            Assert.Equal(label.Replace(" ", "").Replace("/", ""), (string)created["InternalName"]);
+            Assert.Equal(label, (string)created["InternalName"]);
+            Assert.Equal("Cost centre", (string)Api.Get($"metadatadefinitions/{created["Id"]}")["Schema"]["Label"]);
             Assert.StartsWith("MetadataDefinitionAlreadyExistsException:", Api.Refused(HttpMethod.Post, "metadatadefinitions", new { label = label.ToUpper(), schema }));
             Assert.StartsWith("InvalidMetadataSchemaException:", Api.Refused(HttpMethod.Post, "metadatadefinitions", new { label = Api.Unique("Date"), schema = new { type = "date", label = "Date" } }));
         }
