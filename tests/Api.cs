@@ -3,6 +3,8 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Web.Http;
+using Meldevia365.BLL.IoC;
+using Meldevia365.BLL.Managers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -55,13 +57,40 @@ namespace GovernMetadata.Tests
         public static JArray History(int itemTypeId, int registrationId) =>
             (JArray)Get($"itemtypes/{itemTypeId}/eventregistrations/{registrationId}/history?take=100")["EventHistory"];
 
-        private static JToken Send(HttpMethod method, string path, object body, HttpStatusCode expected)
+        /// <summary>Sends a request, whatever its answer, and returns the command that the controller handed to its feature.</summary>
+        public static T CommandOf<T>(HttpMethod method, string path, object body = null)
+        {
+            Ioc.RegisterType<ILogger, CommandLogger>();
+            try
+            {
+                Client.Value.SendAsync(Request(method, path, body)).Result.Dispose();
+                return (T)CommandLogger.Command;
+            }
+            finally
+            {
+                Ioc.RegisterType<ILogger, ConsoleLogger>();
+            }
+        }
+
+        private class CommandLogger : ILogger
+        {
+            public static object Command;
+
+            public void Info(string message, object data) => Command = data;
+            public void Error(string message, Exception exception, object data) => Command = data;
+        }
+
+        private static HttpRequestMessage Request(HttpMethod method, string path, object body)
         {
             var request = new HttpRequestMessage(method, path);
             if (body != null)
                 request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            return request;
+        }
 
-            using (var response = Client.Value.SendAsync(request).Result)
+        private static JToken Send(HttpMethod method, string path, object body, HttpStatusCode expected)
+        {
+            using (var response = Client.Value.SendAsync(Request(method, path, body)).Result)
             {
                 var text = response.Content.ReadAsStringAsync().Result;
                 Assert.True(response.StatusCode == expected, $"{method} {path}: {(int)response.StatusCode} {text}");

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using GovernMetadata.BLL.V1.Domain.Exceptions;
 using GovernMetadata.BLL.V1.Domain.Features.Items;
 using GovernMetadata.BLL.V1.Infrastructure.EmbeddedResources;
@@ -98,6 +99,13 @@ namespace GovernMetadata.Tests
             Assert.Equal(" ORDER BY MAX(metadataForOrdering0.ValueText) desc, MAX(CONVERT(int,metadataForOrdering1.ValueBool)) asc", builder.Build("{1}"));
             Assert.Contains("LEFT JOIN GM_Metadata as metadataForOrdering1 ON metadataForOrdering1.ItemId = item.Id AND metadataForOrdering1.MetadataName = @metadataForOrdering1Name", builder.Build("{2}"));
             Assert.Throws<Exception>(() => Builder().AddOrderBy("Colour"));
+        }
+
+        [Fact]
+        public void Free_text_loses_its_surrounding_quotes_and_gains_a_trailing_wildcard()
+        {
+            Assert.Equal("contract*", Api.CommandOf<GetAll.Query>(HttpMethod.Get, "items?freetext=%22contract%22").Freetext);
+            Assert.Equal("con*act", Api.CommandOf<GetAll.Query>(HttpMethod.Get, "items?freetext=%22con*act%22").Freetext);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Net.Http;
+using GovernMetadata.BLL.V1.Domain.Features.Proxy;
 using GovernMetadata.Model;
 using Meldevia365.BLL.IoC;
 using Meldevia365.BLL.Managers;
@@ -73,6 +74,8 @@ namespace GovernMetadata.Tests
             Assert.StartsWith("RequestedUrlAndMethodWasNotSafelistedException:", Invoke("method=post&url=/v1.0/users/1"));
             Assert.StartsWith("RequestedUrlAndMethodWasNotSafelistedException:", Invoke("method=get&url=/v1.0/me"));
             Assert.StartsWith("ArgumentException: Service account", Invoke("method=get&url=/V1.0/Users/1&serviceaccount=ReportsUser"));
+            Assert.Equal("https://graph.microsoft.com/v1.0/users/John.Doe@Contoso.com", Api.CommandOf<InvokeAsGraphUser.Command>(HttpMethod.Post,
+                "proxy/invokeElevated?method=get&url=/v1.0/users/John.Doe@Contoso.com&serviceaccount=ReportsUser", new { }).Url);
 
             Ioc.RegisterType<IRightsManager, NoRolesRightsManager>();
             try

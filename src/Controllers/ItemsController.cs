@@ -100,7 +100,7 @@ namespace GovernMetadata.BLL.V1.Controllers
                 take = 100;
 
             if (freetext.Contains("*") == false && !string.IsNullOrEmpty(freetext))
-                freetext += "*";
+                freetext = freetext.Trim('\"') + "*";
 
             var filters = new List<string>();
             filters.AddRange(filter.Split(',').Where(s => !string.IsNullOrWhiteSpace(s)).Select(s => s.Trim()));

@@ -17,7 +17,7 @@ namespace GovernMetadata.BLL.V1.Infrastructure.FeatureHandling
             where TCommand : IFeatureCommand
             where TResult : IFeatureResult
         {
-            _featurePipelineBehaviors.ForEach(async x => await x.ExecutingAsync(command));
+            foreach (var x in _featurePipelineBehaviors) await x.ExecutingAsync(command);
 
             TResult result = default(TResult);
 
@@ -26,13 +26,13 @@ namespace GovernMetadata.BLL.V1.Infrastructure.FeatureHandling
                 var featureResult = await feature.ExecuteAsync(command);
                 result = featureResult;
 
-                _featurePipelineBehaviors.ForEach(async x => await x.ExecutedAsync(command, result));
+                foreach (var x in _featurePipelineBehaviors) await x.ExecutedAsync(command, result);
             }
             catch (Exception ex)
             {
                 ex = ex.InnerException ?? ex;
 
-                _featurePipelineBehaviors.ForEach(async x => await x.OnErrorAsync(command, ex));
+                foreach (var x in _featurePipelineBehaviors) await x.OnErrorAsync(command, ex);
                 throw;
             }
 

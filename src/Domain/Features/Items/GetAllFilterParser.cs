@@ -50,12 +50,12 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
                 if (filter.Substring(opStop + 1).StartsWith("\""))
                 {
                     valueStart = filter.IndexOf("\"", opStop) + 1;
-                    valueStop = filter.IndexOf("\"", valueStart + 1);
+                    valueStop = filter.IndexOf("\"", valueStart);
                 }
                 else if (filter.Substring(opStop + 1).StartsWith("'"))
                 {
                     valueStart = filter.IndexOf("'", opStop) + 1;
-                    valueStop = filter.IndexOf("'", valueStart + 1);
+                    valueStop = filter.IndexOf("'", valueStart);
                 }
                 else
                 {

@@ -46,7 +46,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
 
                     if (int.TryParse(filter.Value, out result))
                     {
-                        _whereStatements.Add(string.Format("(item.id = @itemFilter{0})", index));
+                        _whereStatements.Add(string.Format("(item.id {1} @itemFilter{0})", index, filter.Operator));
                         _sqlParameters.Add(new SqlParameter($"@itemFilter{index}", int.Parse(filter.Value)));
                     }
                     else
@@ -56,7 +56,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
                 }
                 else if (filter.Name.ToLower().StartsWith("resources/"))
                 {
-                    if (filter.Name.Equals("resources/name"))
+                    if (filter.Name.ToLower().Equals("resources/name"))
                     {
                         _whereStatements.Add(string.Format("res.Name {0} @resourceFilterName{1}",
                         filter.Operator,
@@ -64,7 +64,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
 
                         _sqlParameters.Add(new SqlParameter($"@resourceFilterName{index}", filter.Value));
                     }
-                    else if(filter.Name.Contains("/data/"))
+                    else if(filter.Name.ToLower().Contains("/data/"))
                     {
                         var path = filter.Name.ToLower().Replace("resources/data/", "").Split('/');
                         var jsonPath = "$." + path.Aggregate((a, b) => a + "." + b);

@@ -51,16 +51,16 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy
                 throw new InvalidRequestException("Method cannot be empty");
             }
 
-            command.Url = command.Url.ToLower().Trim();
+            command.Url = command.Url.Trim();
             command.Method = command.Method.ToLower().Trim();
 
-            if (!command.Url.StartsWith("https://graph.microsoft.com"))
+            if (!command.Url.StartsWith("https://graph.microsoft.com", StringComparison.OrdinalIgnoreCase))
             {
                 command.Url = "https://graph.microsoft.com" + command.Url;
             }
 
             var whitelistedRequests = (await _container.GM_WhitelistedRequest.ToListAsync());
-            var allowed = whitelistedRequests.Any(x => x.IsMatch(command.Method, command.Url));
+            var allowed = whitelistedRequests.Any(x => x.IsMatch(command.Method, command.Url.ToLower()));
 
             if (!allowed)
             {
@@ -89,17 +89,17 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy
                     httpClientTask = client.GetAsync(command.Url);
                     break;
                 case "post":
-                    var postContent = new StringContent(command.Body.ToString(), Encoding.UTF8, "application/json");
+                    var postContent = new StringContent((command.Body?.ToString() ?? string.Empty), Encoding.UTF8, "application/json");
                     httpClientTask = client.PostAsync(command.Url, postContent);
                     break;
                 case "put":
-                    var putContent = new StringContent(command.Body.ToString(), Encoding.UTF8, "application/json");
+                    var putContent = new StringContent((command.Body?.ToString() ?? string.Empty), Encoding.UTF8, "application/json");
                     httpClientTask = client.PutAsync(command.Url, putContent);
                     break;
                 case "patch":
                     HttpRequestMessage requestMessage = new HttpRequestMessage(new HttpMethod("PATCH"), command.Url)
                     {
-                        Content = new StringContent(command.Body.ToString(), Encoding.UTF8, "application/json")
+                        Content = new StringContent((command.Body?.ToString() ?? string.Empty), Encoding.UTF8, "application/json")
                     };
                     httpClientTask = client.SendAsync(requestMessage);
                     break;

@@ -35,12 +35,13 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes.EventRegistrations.Eve
                 .Take(command.Take)
                 .ToListAsync();
 
+            var count = await _container.GM_EventHistory.Where(x => x.EventRegistrationId == command.EventRegistrationId).CountAsync();
+
             if (!history.Any())
-                return new Result();
+                return new Result { TotalCount = count };
 
             var principals = _principalManager.GetPrincipalByIds(history.Select(x => x.CreatedBy));
 
-            var count = await _container.GM_EventHistory.Where(x => x.EventRegistrationId == command.EventRegistrationId).CountAsync();
             return new Result
             {
                 EventHistory = history.Select(x => new EventHistoryDto
