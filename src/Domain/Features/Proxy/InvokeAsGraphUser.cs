@@ -89,17 +89,17 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy
                     httpClientTask = client.GetAsync(command.Url);
                     break;
                 case "post":
-                    var postContent = new StringContent((command.Body?.ToString() ?? string.Empty), Encoding.UTF8, "application/json");
+                    var postContent = new StringContent(command.Body?.ToString() ?? string.Empty, Encoding.UTF8, "application/json");
                     httpClientTask = client.PostAsync(command.Url, postContent);
                     break;
                 case "put":
-                    var putContent = new StringContent((command.Body?.ToString() ?? string.Empty), Encoding.UTF8, "application/json");
+                    var putContent = new StringContent(command.Body?.ToString() ?? string.Empty, Encoding.UTF8, "application/json");
                     httpClientTask = client.PutAsync(command.Url, putContent);
                     break;
                 case "patch":
                     HttpRequestMessage requestMessage = new HttpRequestMessage(new HttpMethod("PATCH"), command.Url)
                     {
-                        Content = new StringContent((command.Body?.ToString() ?? string.Empty), Encoding.UTF8, "application/json")
+                        Content = new StringContent(command.Body?.ToString() ?? string.Empty, Encoding.UTF8, "application/json")
                     };
                     httpClientTask = client.SendAsync(requestMessage);
                     break;
