@@ -116,7 +116,7 @@ namespace GovernMetadata.Tests
             builder.AddFilters(new[] { "code eq P-7", "topic/label like Fin*", "owner/email eq a@example.test", "resources/name eq document", "approved eq null" });
             builder.AddSkipAndTake(0, 30);
             builder.AddOrderBy("Topic desc, Approved");
-            var sql = builder.Build(EmbeddedResourceUtillity.GetEmbeddedResource("GetAll.sql"));
+            var sql = builder.Build(EmbeddedResourceUtility.GetEmbeddedResource("GetAll.sql"));
 
             new TSql160Parser(true).Parse(new StringReader(sql), out var errors);
 

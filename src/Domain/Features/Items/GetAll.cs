@@ -37,7 +37,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
 
             if (CachedSqlScript == null)
             {
-                CachedSqlScript = EmbeddedResourceUtillity.GetEmbeddedResource("GetAll.sql");
+                CachedSqlScript = EmbeddedResourceUtility.GetEmbeddedResource("GetAll.sql");
             }
         }
 

@@ -4,7 +4,7 @@ using System.Reflection;
 
 namespace GovernMetadata.BLL.V1.Infrastructure.EmbeddedResources
 {
-    public static class EmbeddedResourceUtillity
+    public static class EmbeddedResourceUtility
     {
         public static string GetEmbeddedResource(string resource)
         {
