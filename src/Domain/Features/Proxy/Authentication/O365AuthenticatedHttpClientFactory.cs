@@ -50,7 +50,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy.Authentication
 
             // The tenant name from settings becomes a path segment of the token endpoint.
             string authenticationUrl = $"https://login.microsoftonline.com/{tenantName}/oauth2/token";
-            // Default is null and AuthenticatonVersion does not overload ==, so this is a null
+            // Default is null and AuthenticationVersion does not overload ==, so this is a null
             // check; with V1_0 the URL ends in "/oauth2/token?api-version=1.0".
             if (authentication.AuthVersion != O365Authentication.AuthenticationVersions.Default)
                 authenticationUrl += $"?api-version={authentication.AuthVersion.Value}";

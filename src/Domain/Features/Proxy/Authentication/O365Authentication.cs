@@ -2,7 +2,7 @@
  * Describes which token a caller wants: the resource it is for, an optional api version and,
  * through the nested subclass chosen, the grant type. The base constructor is private, so only the
  * nested DelegatePermissions and ApplicationPermissions can derive from it. ResourcePath and
- * AuthenticatonVersion wrap strings, and the static ResourcePaths and AuthenticationVersions hand
+ * AuthenticationVersion wrap strings, and the static ResourcePaths and AuthenticationVersions hand
  * out preset values. The client factory reads Resource.Value, compares AuthVersion with Default
  * and checks the subclass to choose the grant.
  */
@@ -46,8 +46,8 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy.Authentication
         #endregion
         #endregion
 
-        #region AuthenticatonVersion class
-        public class AuthenticatonVersion
+        #region AuthenticationVersion class
+        public class AuthenticationVersion
         {
             public string Value { get; private set; }
 
@@ -55,7 +55,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy.Authentication
             /// The constructor is internal, so code outside this assembly can only use the versions
             /// AuthenticationVersions supplies.
             /// </summary>
-            internal AuthenticatonVersion(string value)
+            internal AuthenticationVersion(string value)
             {
                 this.Value = value;
             }
@@ -72,8 +72,8 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy.Authentication
             /// Null stands for "no version", which makes the factory leave the api-version
             /// parameter off the token URL.
             /// </summary>
-            public static AuthenticatonVersion Default => null;
-            public static AuthenticatonVersion V1_0 => new AuthenticatonVersion("1.0");
+            public static AuthenticationVersion Default => null;
+            public static AuthenticationVersion V1_0 => new AuthenticationVersion("1.0");
         }
         #endregion
         #endregion
@@ -81,7 +81,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy.Authentication
         /// <summary>
         /// Null when Default was passed.
         /// </summary>
-        public AuthenticatonVersion AuthVersion { get; }
+        public AuthenticationVersion AuthVersion { get; }
         public ResourcePath Resource { get; }
 
         public string GrantType { get; }
@@ -92,7 +92,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy.Authentication
         /// The resource is not checked here; a null one fails only when the factory reads
         /// Resource.Value.
         /// </summary>
-        private O365Authentication(AuthenticatonVersion authVersion, ResourcePath resource)
+        private O365Authentication(AuthenticationVersion authVersion, ResourcePath resource)
         {
             this.AuthVersion = authVersion;
             this.Resource = resource;
@@ -110,7 +110,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy.Authentication
             /// <param name="resource">The resource the token is for</param>
             /// <param name="username">User username, typically (but not necessarily) in the form of an email.</param>
             /// <param name="password">The user password.</param>
-            public DelegatePermissions(AuthenticatonVersion authVersion, ResourcePath resource, string username, string password) : base(authVersion, resource)
+            public DelegatePermissions(AuthenticationVersion authVersion, ResourcePath resource, string username, string password) : base(authVersion, resource)
             {
                 this.Username = username;
                 this.Password = password;
@@ -132,7 +132,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy.Authentication
             /// </summary>
             /// <param name="authVersion">The authentication version (use Default if you are unsure)</param>
             /// <param name="resource">The resource the token is for</param>
-            public ApplicationPermissions(AuthenticatonVersion authVersion, ResourcePath resource) : base(authVersion, resource)
+            public ApplicationPermissions(AuthenticationVersion authVersion, ResourcePath resource) : base(authVersion, resource)
             {
             }
         }
