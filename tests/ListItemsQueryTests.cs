@@ -63,9 +63,9 @@ namespace GovernMetadata.Tests
             var sql = builder.Build("{0}");
 
             Assert.Equal(" WHERE item.Deleted = 0 AND (item.id = @itemFilter0)" +
-                " AND (metadataDefinition.MetadataName = @metadatName1 AND metadata.ValueBool = @metadataValue1)" +
-                " AND (metadataDefinition.MetadataName = @metadatName2 AND metadata.ValueTermId = @metadataValue2)" +
-                " AND (metadataDefinition.MetadataName = @metadatName3 AND metadata.ValuePrincipalId = @metadataValue3)" +
+                " AND (metadataDefinition.MetadataName = @metadataName1 AND metadata.ValueBool = @metadataValue1)" +
+                " AND (metadataDefinition.MetadataName = @metadataName2 AND metadata.ValueTermId = @metadataValue2)" +
+                " AND (metadataDefinition.MetadataName = @metadataName3 AND metadata.ValuePrincipalId = @metadataValue3)" +
                 " AND JSON_VALUE(LOWER(res.Data), @resourceFilterPath4) = @resourceFilterValue4", sql);
             Assert.Equal(5, Parameter(builder, "@itemFilter0"));
             Assert.Equal(true, Parameter(builder, "@metadataValue1"));

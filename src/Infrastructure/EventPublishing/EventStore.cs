@@ -64,17 +64,17 @@ namespace GovernMetadata.BLL.V1.Infrastructure.EventPublishing
 
         public IEnumerable<EventDescription> GetEventDescriptions()
         {
-            var eventInfo = new List<EventDescription>();
+            var eventDescriptions = new List<EventDescription>();
             foreach (var eventType in _eventInfos.Select(x => x.EventType))
             {
                 var exampleInstance = Activator.CreateInstance(eventType) as IEvent;
 
-                eventInfo.Add(new EventDescription {
+                eventDescriptions.Add(new EventDescription {
                     EventName = eventType.Name,
                     SchemaExample = exampleInstance.SchemaExample
                 });
             }
-            return eventInfo;
+            return eventDescriptions;
         }
     }
 }

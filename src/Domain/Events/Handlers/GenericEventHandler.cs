@@ -30,8 +30,8 @@ namespace GovernMetadata.BLL.V1.Domain.Events.Handlers
             if (item == null)
                 throw new ItemNotFoundException(eventArgument.ItemId);
 
-            var resultTask = item.ItemType.EventRegistrations.Where(x => x.EventName == eventArgument.GetType().Name && x.Enabled).ToList();
-            foreach (var eventRegistration in resultTask)
+            var eventRegistrations = item.ItemType.EventRegistrations.Where(x => x.EventName == eventArgument.GetType().Name && x.Enabled).ToList();
+            foreach (var eventRegistration in eventRegistrations)
             {
                 try
                 {

@@ -19,19 +19,19 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes
 
         public async Task<Result> ExecuteAsync(Query command)
         {
-            var itemType = await _container.GM_ItemType
+            var itemTypes = await _container.GM_ItemType
                 .Where(x => x.Id == command.Id)
                 .Select(ItemTypeDto.ProjectTo())
                 .ToListAsync();
 
-            if (!itemType.Any())
+            if (!itemTypes.Any())
             {
                 throw new ItemTypeNotFoundException(command.Id);
             }
 
             return new Result
             {
-                ItemType = itemType.Single()
+                ItemType = itemTypes.Single()
             };
         }
 

@@ -95,12 +95,12 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
 
             queryResult[2].ForEach(row =>
             {
-                var resoruceName = (string)row["Name"];
+                var resourceName = (string)row["Name"];
 
                 result.Items.FirstOrDefault(x => x.Id == (int)row["ItemId"])?.Resources.Add(new ResourceDto
                 {
-                    Name = resoruceName,
-                    Data = ResourceData.GetResourceData(resoruceName, row["Data"] as string)
+                    Name = resourceName,
+                    Data = ResourceData.GetResourceData(resourceName, row["Data"] as string)
                 });
             });
 

@@ -89,10 +89,10 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
 
                     if (filter.Name.ToLower().Contains("/"))
                     {
-                        var idx = filter.Name.ToLower().Split('/');
+                        var nameParts = filter.Name.ToLower().Split('/');
 
-                        filter.Name = idx[0];
-                        groupFilter = idx[1];
+                        filter.Name = nameParts[0];
+                        groupFilter = nameParts[1];
                     }
 
                     var definition = _metadataDefinitions.SingleOrDefault(x => x.MetadataName.ToLower() == filter.Name.ToLower());
@@ -106,13 +106,13 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
 
                     if (filter.Value == "null")
                     {
-                        _whereStatements.Add(string.Format("(metadataDefinition.MetadataName = @metadatName{0} AND metadata.{1} {2} {3})",
+                        _whereStatements.Add(string.Format("(metadataDefinition.MetadataName = @metadataName{0} AND metadata.{1} {2} {3})",
                         index,
                         schema.DatabaseColumnName,
                         filter.Operator,
                         filter.Value));
 
-                        _sqlParameters.Add(new SqlParameter($"@metadatName{index}", filter.Name));
+                        _sqlParameters.Add(new SqlParameter($"@metadataName{index}", filter.Name));
                     }
                     else
                     {
@@ -127,7 +127,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
                                 groupFilter.ToLower().Equals("email") ||
                                 groupFilter.ToLower().Equals("groupid"))
                             {                              
-                                _whereStatements.Add(string.Format("(metadataDefinition.MetadataName = @metadatName{0} AND metadata.{1} IN(SELECT PrincipalID FROM Principal WHERE {2} {3} @metadataValue{4}))",
+                                _whereStatements.Add(string.Format("(metadataDefinition.MetadataName = @metadataName{0} AND metadata.{1} IN(SELECT PrincipalID FROM Principal WHERE {2} {3} @metadataValue{4}))",
                                 index,
                                 schema.DatabaseColumnName,
                                 groupFilter,
@@ -136,7 +136,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
                             }
                             else
                             {
-                                _whereStatements.Add(string.Format("(metadataDefinition.MetadataName = @metadatName{0} AND metadata.{1} {2} @metadataValue{3})",
+                                _whereStatements.Add(string.Format("(metadataDefinition.MetadataName = @metadataName{0} AND metadata.{1} {2} @metadataValue{3})",
                                 index,
                                 schema.DatabaseColumnName,
                                 filter.Operator,
@@ -145,14 +145,14 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
                         }
                         else
                         {
-                            _whereStatements.Add(string.Format("(metadataDefinition.MetadataName = @metadatName{0} AND metadata.{1} {2} @metadataValue{3})",
+                            _whereStatements.Add(string.Format("(metadataDefinition.MetadataName = @metadataName{0} AND metadata.{1} {2} @metadataValue{3})",
                             index,
                             schema.DatabaseColumnName,
                             filter.Operator,
                             index));
                         }
 
-                        _sqlParameters.Add(new SqlParameter($"@metadatName{index}", filter.Name));
+                        _sqlParameters.Add(new SqlParameter($"@metadataName{index}", filter.Name));
 
                         _sqlParameters.Add(new SqlParameter($"@metadataValue{index}", schema.GetValueObject(filter.Value)));
                     }

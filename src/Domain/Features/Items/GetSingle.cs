@@ -17,14 +17,14 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
         }
         public async Task<Result> ExecuteAsync(Query command)
         {
-            var item = await _getAll.ExecuteAsync(new GetAll.Query
+            var result = await _getAll.ExecuteAsync(new GetAll.Query
             {
                 Skip = 0,
                 Take = 1,
                 Filters = new string[] { $"id eq {command.ItemId}" }
             });
 
-            var first = item.Items.FirstOrDefault();
+            var first = result.Items.FirstOrDefault();
 
             if (first == null)
                 throw new ItemNotFoundException(command.ItemId);

@@ -17,14 +17,14 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items.Resources
 
         public async Task<Result> ExecuteAsync(Query command)
         {
-            var item = await _getSingle.ExecuteAsync(new GetSingle.Query { ItemId = command.ItemId });
+            var result = await _getSingle.ExecuteAsync(new GetSingle.Query { ItemId = command.ItemId });
 
-            if (item.Item is null)
+            if (result.Item is null)
             {
                 throw new ItemNotFoundException(command.ItemId);
             }
 
-            var resource = item.Item.Resources.FirstOrDefault(x => x.Name == command.ResourceName);
+            var resource = result.Item.Resources.FirstOrDefault(x => x.Name == command.ResourceName);
 
             if (resource is null)
             {
