@@ -2,8 +2,8 @@ using System.Threading.Tasks;
 
 namespace GovernMetadata.BLL.V1.Infrastructure.FeatureHandling
 {
-    public interface IFeature<in IFeatureCommand, IFeatureResult>
+    public interface IFeature<in TCommand, TResult>
     {
-        Task<IFeatureResult> ExecuteAsync(IFeatureCommand command);
+        Task<TResult> ExecuteAsync(TCommand command);
     }
 }
