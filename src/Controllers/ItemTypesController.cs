@@ -94,7 +94,7 @@ namespace GovernMetadata.BLL.V1.Controllers
         [HttpGet]
         [Route("{itemTypeId}/eventregistrations/{registrationId}")]
         [MeldeviaRoleMembersOnly(MeldeviaRole.ReadOnlyLibraryAdministrators)]
-        public async Task<EventRegistrationDto> UpdateEventRegistration(int itemTypeId, int registrationId)
+        public async Task<EventRegistrationDto> GetSingleEventRegistration(int itemTypeId, int registrationId)
         {
             var registrations = await GetAllEventRegistrations(itemTypeId);
             var registration = registrations.FirstOrDefault(x => x.Id == registrationId);
