@@ -61,7 +61,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes
 
         public class Command : IFeatureCommand
         {
-            [JsonIgnoreAttribute]
+            [JsonIgnore]
             public int Id { get; set; }
         }
 

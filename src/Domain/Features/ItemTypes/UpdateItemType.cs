@@ -52,7 +52,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes
 
         public class Command : IFeatureCommand
         {
-            [JsonIgnoreAttribute]
+            [JsonIgnore]
             public int Id { get; set; }
             public string Name { get; set; }
         }

@@ -56,7 +56,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes.Metadatadefinitions
 
         public class Command : IFeatureCommand
         {
-            [JsonIgnoreAttribute]
+            [JsonIgnore]
             public int ItemTypeId { get; set; }
             public int MetadataId { get; set; }
         }

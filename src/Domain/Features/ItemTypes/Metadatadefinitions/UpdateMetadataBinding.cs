@@ -85,9 +85,9 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes.Metadatadefinitions
 
         public class Command : IFeatureCommand
         {
-            [JsonIgnoreAttribute]
+            [JsonIgnore]
             public int ItemTypeId { get; set; }
-            [JsonIgnoreAttribute]
+            [JsonIgnore]
             public int MetadataId { get; set; }
             public int SortOrder { get; set; }
         }
