@@ -23,8 +23,7 @@ namespace GovernMetadata.BLL.V1.Infrastructure.FeatureHandling
 
             try
             {
-                var featureResult = await feature.ExecuteAsync(command);
-                result = featureResult;
+                result = await feature.ExecuteAsync(command);
 
                 foreach (var x in _featurePipelineBehaviors) await x.ExecutedAsync(command, result);
             }

@@ -193,10 +193,6 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Items
                 public Principal ModifiedBy { get; set; }
                 public List<ResourceDto> Resources { get; set; } = new List<ResourceDto>();
                 public List<MetadataDto> Metadata { get; set; } = new List<MetadataDto>();
-
-                public Item()
-                {
-                }
             }
 
             public class ItemTypeDto

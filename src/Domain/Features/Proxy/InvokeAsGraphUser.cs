@@ -59,7 +59,7 @@ namespace GovernMetadata.BLL.V1.Domain.Features.Proxy
                 command.Url = "https://graph.microsoft.com" + command.Url;
             }
 
-            var whitelistedRequests = (await _container.GM_WhitelistedRequest.ToListAsync());
+            var whitelistedRequests = await _container.GM_WhitelistedRequest.ToListAsync();
             var allowed = whitelistedRequests.Any(x => x.IsMatch(command.Method, command.Url.ToLower()));
 
             if (!allowed)

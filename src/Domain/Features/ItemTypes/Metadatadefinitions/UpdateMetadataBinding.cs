@@ -61,16 +61,14 @@ namespace GovernMetadata.BLL.V1.Domain.Features.ItemTypes.Metadatadefinitions
                 {
                     for (int i = command.SortOrder; i > metadata.SortOrder; i--)
                     {
-                        var mt = bindings[i];
-                        mt.SortOrder = i - 1;
+                        bindings[i].SortOrder = i - 1;
                     }
                 }
                 else if (metadata.SortOrder > command.SortOrder)
                 {
                     for (int i = command.SortOrder; i < metadata.SortOrder; i++)
                     {
-                        var mt = bindings[i];
-                        mt.SortOrder = i + 1;
+                        bindings[i].SortOrder = i + 1;
                     }
                 }
                 metadata.SortOrder = command.SortOrder;
