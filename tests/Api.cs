@@ -60,10 +60,11 @@ namespace GovernMetadata.Tests
         /// <summary>Sends a request, whatever its answer, and returns the command that the controller handed to its feature.</summary>
         public static T CommandOf<T>(HttpMethod method, string path, object body = null)
         {
+            var client = Client.Value; // the host's start registers its own logger: start it first
             Ioc.RegisterType<ILogger, CommandLogger>();
             try
             {
-                Client.Value.SendAsync(Request(method, path, body)).Result.Dispose();
+                client.SendAsync(Request(method, path, body)).Result.Dispose();
                 return (T)CommandLogger.Command;
             }
             finally
